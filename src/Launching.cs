@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using QAITBase;
-using QAITBoulder;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Reflection;
