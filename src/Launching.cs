@@ -80,9 +80,9 @@ namespace QAITBase
 			
 				
 				// Find may rewrite platform, service and feature in place (for example falling
-				// back to "DB2" or "ALL"), so the LaunchParams fields are passed by ref and carry
-				// the resolved values into the adapter.
-				DialogResult result = QAITRegistry.Find(ref param.FPlatform, ref param.FProgramOrService, ref param.FFeature, out classname, out assemblypath);
+				// back to "DB2" or "ALL"), so the fields of the copy are passed by ref and carry
+				// the resolved values into the adapter, leaving the caller's parameters as they were.
+				DialogResult result = QAITRegistry.Find(ref launchparams.FPlatform, ref launchparams.FProgramOrService, ref launchparams.FFeature, out classname, out assemblypath);
 
 				// Only OK launches anything; Cancel from the choice screen and Abort when no
 				// adapter is registered both end quietly, with the boulder file still cleaned up
@@ -90,7 +90,7 @@ namespace QAITBase
 				switch (result)
 				{
 					case DialogResult.OK:
-						LaunchViaAdapter(param, classname, assemblypath);
+						LaunchViaAdapter(launchparams, classname, assemblypath);
 						break;
 
 					default:
@@ -126,31 +126,34 @@ namespace QAITBase
 				}
 				AppDomain setupdomain;
 				IQAITAdapter AdapterIntf = QAITRegistry.GetAdapterInterface(classname, assemblypath, out setupdomain);
-				if (AdapterIntf != null)
-				{			
-					// An empty feature is filled from the described default for the platform and
-					// service before Execute, so the adapter always receives a feature name.
-					if (param.Feature() == null || param.Feature() == string.Empty)
-					{
-						param.FFeature = QAITxml.GetDefaultFeatureForServicePlatform(param.Platform(), param.ProgramOrService());
-					}
+				try
+				{
+					if (AdapterIntf != null)
+					{			
+						// An empty feature is filled from the described default for the platform and
+						// service before Execute, so the adapter always receives a feature name.
+						if (param.Feature() == null || param.Feature() == string.Empty)
+						{
+							param.FFeature = QAITxml.GetDefaultFeatureForServicePlatform(param.Platform(), param.ProgramOrService());
+						}
 
-					CodeSite.Send("Executing using new Adapter", string.Format("Assembly = {0}\nClass = {1}\n", assemblypath, classname));
-					
-					ExecuteResult er = AdapterIntf.Execute(param);
-					
-					// Need to throw a Need QAIT setup.  Since we found the adapter, but it said it couldn't support it (usually the version is wrong)
-					if (er == ExecuteResult.NotSupported)
-					{
-						// Throwing here skips the Unload below, so the adapter domain stays loaded
-						// on this path.
-						throw new NeedQAITSetup(assemblypath, classname);
+						CodeSite.Send("Executing using new Adapter", string.Format("Assembly = {0}\nClass = {1}\n", assemblypath, classname));
+						
+						ExecuteResult er = AdapterIntf.Execute(param);
+						
+						// Need to throw a Need QAIT setup.  Since we found the adapter, but it said it couldn't support it (usually the version is wrong)
+						if (er == ExecuteResult.NotSupported)
+						{
+							throw new NeedQAITSetup(assemblypath, classname);
+						}
 					}
 				}
-				
-				// The AppDomain is unloaded only after Execute returns, because the adapter runs
-				// inside that domain and is reached through a proxy.
-				AppDomain.Unload(setupdomain);
+				finally
+				{
+					// The AppDomain is unloaded only after Execute returns or throws, because the
+					// adapter runs inside that domain and is reached through a proxy.
+					AppDomain.Unload(setupdomain);
+				}
 			}
 		}
 	};

@@ -103,7 +103,9 @@ namespace QAITBase
 				{
 					// The flag is stored as the text "True" or "False"; a missing value falls back
 					// to false, and any other text makes Convert.ToBoolean throw.
-					return Convert.ToBoolean(AdapterKey.GetValue("testing", false).ToString());
+					string testing = AdapterKey.GetValue("testing", false).ToString();
+					AdapterKey.Close();
+					return Convert.ToBoolean(testing);
 				}
 			}
 			set
@@ -131,7 +133,9 @@ namespace QAITBase
 				{
 					// This uses the same text form as "testing", and an unreadable value throws
 					// here instead of returning false.
-					return Convert.ToBoolean(AdapterKey.GetValue("debug", false).ToString());
+					string debug = AdapterKey.GetValue("debug", false).ToString();
+					AdapterKey.Close();
+					return Convert.ToBoolean(debug);
 				}
 			}
 			set
@@ -307,6 +311,7 @@ namespace QAITBase
 						strBuf.Append(val.ToString());
 					}
 				}
+				SubKey.Close();
 			}
 
 			// UTF-16 bytes are hashed with SHA-1, giving 20 bytes, which are stored as a binary
@@ -353,6 +358,7 @@ namespace QAITBase
 
 					    retval = s2 != s1;
 					}
+					AdapterKey.Close();
 				}
 
 				// The first changed root is enough to require setup, so the rest of the roots are
@@ -418,8 +424,12 @@ namespace QAITBase
 				{
 					// Notice the True for writable.  For the DeleteSubKeyTree method.
 					RegistryKey AdapterKey = Registry.LocalMachine.OpenSubKey(CurrentAdapterKeyString(), true);
-					// AdapterKey is null if the Adapters key has never been created, and then this
-					// line throws.
+					// AdapterKey is null if the Adapters key has never been created, and then there
+					// is nothing to unregister.
+					if (AdapterKey == null)
+					{
+						return;
+					}
 					if (AdapterKey.OpenSubKey(AdapterIntf.GetAdaptorGUID().ToString()) != null)
 					{
 						// The whole GUID subkey is deleted, which removes every version registered
@@ -501,18 +511,24 @@ namespace QAITBase
 						AppDomain newdomain;
 						IQAITAdapter AdapterIntf = GetAdapterInterface(classname, DLLName, out newdomain);
 
-						if (Register)
+						try
 						{
-							// RegisterAdapter
-							RegisterAdapter(AdapterIntf, classname, DLLName);
+							if (Register)
+							{
+								// RegisterAdapter
+								RegisterAdapter(AdapterIntf, classname, DLLName);
+							}
+							else // UnRegisteradapter
+							{
+								UnRegisterAdapter(AdapterIntf);
+							}
 						}
-						else // UnRegisteradapter
+						finally
 						{
-							UnRegisterAdapter(AdapterIntf);
+							// One domain is created and unloaded for each adapter type, so a DLL with
+							// several adapters is processed one type at a time.
+							AppDomain.Unload(newdomain);
 						}
-						// One domain is created and unloaded for each adapter type, so a DLL with
-						// several adapters is processed one type at a time.
-						AppDomain.Unload(newdomain);
 					}
 				}
 
@@ -659,9 +675,9 @@ namespace QAITBase
 				if (!string.IsNullOrEmpty(path) && File.Exists(path))
 				{
 					System.Diagnostics.FileVersionInfo versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(path);
-					// new Version throws if FileVersion is null or not in dotted numeric form, and
-					// that exception leaves the describe pass.
-					Version version = new Version(versionInfo.FileVersion);
+					// The numeric parts are used, as FileVersion text may be missing or not in dotted
+					// numeric form; a file with no version resource counts as 0.0.0.0.
+					Version version = new Version(versionInfo.FileMajorPart, versionInfo.FileMinorPart, versionInfo.FileBuildPart, versionInfo.FilePrivatePart);
 
 					// The list is keyed by GUID and compared without regard to case, so the same
 					// GUID under several roots or classes resolves to a single entry.
@@ -686,6 +702,7 @@ namespace QAITBase
 					}
 				}
 			}
+			GUIDKey.Close();
 		}
 
 		/// <summary>
@@ -774,11 +791,10 @@ namespace QAITBase
 			try
 			{
 				RegistryKey ClassesRoot = Registry.ClassesRoot;
-				// DeleteSubKeyTree throws when the key is missing, so a later key is not deleted
-				// if an earlier one does not exist.
-				ClassesRoot.DeleteSubKeyTree("syveto");
-				ClassesRoot.DeleteSubKeyTree(".qai");
-				ClassesRoot.DeleteSubKeyTree("qai_auto_file");
+				// A key that is already missing is skipped, so the later keys are still deleted.
+				ClassesRoot.DeleteSubKeyTree("syveto", false);
+				ClassesRoot.DeleteSubKeyTree(".qai", false);
+				ClassesRoot.DeleteSubKeyTree("qai_auto_file", false);
 			}
 			finally
 			{
@@ -814,9 +830,9 @@ namespace QAITBase
 				{
 					CodeSite.Send("Command Key added, setting the path");
 					CodeSite.Send(Raize.CodeSiteLogging.CodeSiteMsgType.Info, "QCRun Location", location);
-					// The URL is passed to location as one argument, %1, and the path itself is
-					// not quoted.
-					SYVETO.SetValue(string.Empty, location + " %1");
+					// The path and the URL are quoted, so each reaches the launcher as one argument
+					// even with spaces or quote characters in it.
+					SYVETO.SetValue(string.Empty, "\"" + location + "\" \"%1\"");
 					SYVETO.Close();
 				}
 			}
@@ -908,9 +924,9 @@ namespace QAITBase
 				QAI = ClassesRoot.CreateSubKey("qai_auto_file\\shell\\open\\command");
 				if (QAI != null)
 				{
-					// %1 is quoted so paths to .qai files that contain spaces still reach the
-					// launcher as a single argument.
-					QAI.SetValue(string.Empty, location + " -open \"%1\"");
+					// The launcher's path and %1 are quoted so paths that contain spaces still reach
+					// the launcher as a single argument.
+					QAI.SetValue(string.Empty, "\"" + location + "\" -open \"%1\"");
 					QAI.Close();
 				}
 
@@ -1180,13 +1196,25 @@ namespace QAITBase
 
 							if(IsStringInStringArray(AdapterKey.GetSubKeyNames(), AdapterGuid ))
 							{
+								// When several versions are registered, the newest one whose file
+								// exists is returned, as the describe pass lists its features.
+								SortedList Adapters = new SortedList(new guidCompare());
+								FindTopAdapterForGUID(Adapters, AdapterKey, AdapterGuid);
+								if (Adapters.Count > 0)
+								{
+									AdapterInfo info = (AdapterInfo) Adapters.GetByIndex(0);
+									Classname = info.ClassName;
+									AssemblyPath = info.Path;
+									AdapterKey.Close();
+									return true;
+								}
+
 								RegistryKey GUIDKey = AdapterKey.OpenSubKey( AdapterGuid );
 
 								string[] values = GUIDKey.GetValueNames();
 
-								// The first named value in the first root that has the GUID is
-								// returned. When several versions are registered, the one returned
-								// depends on enumeration order, not on file version.
+								// With no file left, the first named value in the first root that has
+								// the GUID is returned, so launching it asks for setup.
 								foreach(string s in values)
 								{
 									if(s != string.Empty)
@@ -1197,10 +1225,14 @@ namespace QAITBase
 										// is still returned.
 										AssemblyPath = GUIDKey.GetValue(s) as string;
 										CodeSite.Send("Assembly Path", AssemblyPath);
+										GUIDKey.Close();
+										AdapterKey.Close();
 										return true;
 									}
 								}
+								GUIDKey.Close();
 							}
+							AdapterKey.Close();
 						}
 					}
 				}
@@ -1231,9 +1263,10 @@ namespace QAITBase
 			if (SYVETO != null)
 			{
 				location = SYVETO.GetValue(string.Empty, string.Empty).ToString();
-				// The text is cut at the last backslash, so a command like C:\\App\\qcrun.exe %1
-				// gives C:\\App. A value with no backslash makes Substring throw.
-				location = location.Substring(0, location.LastIndexOf("\\"));
+				// The text is cut at the last backslash and the quote before the path is dropped,
+				// so a command like "C:\\App\\qcrun.exe" "%1" gives C:\\App. A value with no
+				// backslash makes Substring throw.
+				location = location.Substring(0, location.LastIndexOf("\\")).TrimStart('"');
 				SYVETO.Close();
 			}
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using QAITBase;
 using Xunit;
 
@@ -57,6 +58,31 @@ public class QAITRegistryTests : Registered
 		Assert.Single(QAITxml.ReadDescribeFromFile().Find("ORACLE", "Editor", "Run"));
 		QAITRegistry.RegisterAdapterFeatures();
 		Assert.Empty(QAITxml.ReadDescribeFromFile().Find("ORACLE", "Editor", "Run"));
+	}
+
+	[Fact]
+	public void TheNewestVersionOfAnAdapterIsDescribedAndFound()
+	{
+		// An older EditorAdapter under the same GUID, registered first, in a file with no version resource.
+		string older = Path.GetTempFileName();
+		QAITRegistry.RegisterUnregisterAdapter(TestDll, false);
+		string key = QAITRegistry.CurrentAdapterKeyString() + "\\" + EditorAdapter.Guid;
+		Registry.LocalMachine.CreateSubKey(key).SetValue("Older.EditorAdapter", older);
+		try
+		{
+			QAITRegistry.RegisterUnregisterAdapter(TestDll, true);
+			QAITRegistry.RegisterAdapterFeatures();
+			Assert.Single(QAITxml.ReadDescribeFromFile().Find("ORACLE", "Editor", "Run"));
+
+			string classname, path;
+			Assert.True(QAITRegistry.FindClassAndPathFromGuid(EditorAdapter.Guid, out classname, out path));
+			Assert.Equal(typeof(EditorAdapter).FullName + "|" + TestDll, classname + "|" + path);
+		}
+		finally
+		{
+			Registry.LocalMachine.OpenSubKey(key, true).DeleteValue("Older.EditorAdapter");
+			File.Delete(older);
+		}
 	}
 
 	[Fact]

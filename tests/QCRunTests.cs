@@ -3,10 +3,10 @@ using Microsoft.Win32;
 using QAITBase;
 using Xunit;
 
-// The launcher's location is given the Windows way, with backslashes (MONO_IOMAP maps them).
+// The launcher's location is given the Windows way, with backslashes (MONO_IOMAP maps them), in a folder with a space.
 public class QCRunTests
 {
-	static readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+	static readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "QCRun " + Path.GetRandomFileName())).FullName;
 	static readonly string Location = Folder.Replace('/', '\\') + "\\qcrun.exe";
 
 	static object Value(RegistryKey root, string key, string name)
@@ -21,9 +21,9 @@ public class QCRunTests
 		QAITRegistry.RegisterQCRun(Location);
 		Assert.Equal(Folder.Replace('/', '\\'), QAITRegistry.QCRunLocation());
 		Assert.Equal("", Value(Registry.ClassesRoot, "syveto", "URL Protocol"));
-		Assert.Equal(Location + " %1", Value(Registry.ClassesRoot, "syveto\\shell\\open\\command", ""));
+		Assert.Equal("\"" + Location + "\" \"%1\"", Value(Registry.ClassesRoot, "syveto\\shell\\open\\command", ""));
 		Assert.Equal("qai_auto_file", Value(Registry.ClassesRoot, ".qai", ""));
-		Assert.Equal(Location + " -open \"%1\"", Value(Registry.ClassesRoot, "qai_auto_file\\shell\\open\\command", ""));
+		Assert.Equal("\"" + Location + "\" -open \"%1\"", Value(Registry.ClassesRoot, "qai_auto_file\\shell\\open\\command", ""));
 		Assert.Equal(Folder.Replace('/', '\\') + "\\qai.ico", Value(Registry.ClassesRoot, "qai_auto_file\\DefaultIcon", ""));
 		Assert.Equal(Location, Value(Registry.LocalMachine, QAITRegistry.CurrentRootKeyString(), "QCRunLoc"));
 
