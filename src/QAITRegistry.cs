@@ -209,9 +209,9 @@ namespace QAITBase
 				// Every assembly with a listed name that is already loaded here is loaded into the
 				// new domain too, so both domains share the same definitions of the shared
 				// interface types that cross the boundary.
-				foreach (Assembly assemblies in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 				{
-					AssemblyName assName = assemblies.GetName();
+					AssemblyName assName = assembly.GetName();
 				
 					if (IsGacDll(assName.Name ))	// dll in gac is already loaded in current App Domain
 					{
@@ -336,27 +336,27 @@ namespace QAITBase
 
 				if ( AdapterKey != null )
 				{
-					Byte[] hash1 = CalculateHash( AdapterKey );
+					Byte[] currentHash = CalculateHash( AdapterKey );
 
-					var hash2raw = AdapterKey.GetValue("hash");
+					var storedHashValue = AdapterKey.GetValue("hash");
 					// A key with no stored hash counts as unchanged, so setup runs on a fresh
 					// machine only when checkHash is false.
-					if (hash2raw != null)
+					if (storedHashValue != null)
 					{
-					    byte[] hash2 = (byte[]) hash2raw;
+					    byte[] storedHash = (byte[]) storedHashValue;
 
-                        string s1 = "";
-					    string s2 = "";
+                        string storedHex = "";
+					    string currentHex = "";
 
 					    // Both hashes are turned into lowercase hex text so the two byte arrays
 					    // can be compared as strings.
-					    foreach (byte b in hash1)
-							s2 += string.Format("{0:x2}", b);
+					    foreach (byte b in currentHash)
+							currentHex += string.Format("{0:x2}", b);
 
-						foreach (byte b in hash2)
-							s1 += string.Format("{0:x2}", b);
+						foreach (byte b in storedHash)
+							storedHex += string.Format("{0:x2}", b);
 
-					    retval = s2 != s1;
+					    retval = currentHex != storedHex;
 					}
 					AdapterKey.Close();
 				}
@@ -497,16 +497,16 @@ namespace QAITBase
 
 				string classname = String.Empty;
 
-				foreach (Type qaitAdapterType in assembly.GetTypes())
+				foreach (Type type in assembly.GetTypes())
 				{
 					// The interface is matched by simple name, so any interface named IQAITAdapter
 					// in any namespace counts.
-					Type IntfType = qaitAdapterType.GetInterface("IQAITAdapter");
+					Type IntfType = type.GetInterface("IQAITAdapter");
 
 					if (IntfType != null)
 					{
-						classname = qaitAdapterType.FullName;
-						CodeSite.Send("TypeName", qaitAdapterType.FullName);
+						classname = type.FullName;
+						CodeSite.Send("TypeName", type.FullName);
 
 						AppDomain newdomain;
 						IQAITAdapter AdapterIntf = GetAdapterInterface(classname, DLLName, out newdomain);
@@ -872,19 +872,18 @@ namespace QAITBase
 				if(installLocation != null)
 				{
 					CodeSite.Send("Found Reg Key");
-					var location2raw = installLocation.GetValue("Quest Central Installation Folder", null);
+					var installFolder = installLocation.GetValue("Quest Central Installation Folder", null);
 
-					if(location2raw != null)
+					if(installFolder != null)
 					{
-						string location2 = location2raw.ToString();
-						location2 = Path.Combine(location2, @"Launchpad\shellext\ToadMss.dll");
-						CodeSite.Send(location2);
+						string sourceFileName = Path.Combine(installFolder.ToString(), @"Launchpad\shellext\ToadMss.dll");
+						CodeSite.Send(sourceFileName);
 
-						if(File.Exists(location2))
+						if(File.Exists(sourceFileName))
 						{
 							// The copy happens only when both the installer key and the source
 							// file exist; otherwise this step is skipped without any message.
-							File.Copy(location2, newFileName);						
+							File.Copy(sourceFileName, newFileName);						
 						}
 					}
 				}
@@ -980,19 +979,19 @@ namespace QAITBase
 		#region QAITAdapter Search Functions
 
 		/// <summary>
-		/// Returns true if the platname is found in the keynames array of strings.
+		/// Returns true if the name is found in the keynames array of strings.
 		/// </summary>
-		/// <param name="keynames">Array of Strings that represent the platform in the keys.</param>
-		/// <param name="platname">This is the platform name that is used to look for the platform</param>
+		/// <param name="keynames">Array of Strings that hold the names of the keys.</param>
+		/// <param name="name">This is the key name that is looked for</param>
 		/// <returns></returns>
-		private static bool IsStringInStringArray(string[] keynames, string platname)
+		private static bool IsStringInStringArray(string[] keynames, string name)
 		{
 			bool retval = false;
 
 			foreach( string keyname in keynames )
 			{
 				// The comparison ignores case, because registry key names are not case sensitive.
-				if ( String.Compare( keyname, platname, true ) == 0 )
+				if ( String.Compare( keyname, name, true ) == 0 )
 				{
 					retval = true;
 					break;
@@ -1186,9 +1185,9 @@ namespace QAITBase
 				// it, so the result is still false.
 				if( AdapterGuid != string.Empty)
 				{
-					foreach (string ksub in AdapterKeyStrings())
+					foreach (string AdapterKeyStr in AdapterKeyStrings())
 					{
-						RegistryKey AdapterKey = Registry.LocalMachine.OpenSubKey( ksub, false ); 
+						RegistryKey AdapterKey = Registry.LocalMachine.OpenSubKey( AdapterKeyStr, false ); 
 
 						if ( AdapterKey != null )
 						{
@@ -1215,15 +1214,15 @@ namespace QAITBase
 
 								// With no file left, the first named value in the first root that has
 								// the GUID is returned, so launching it asks for setup.
-								foreach(string s in values)
+								foreach(string classname in values)
 								{
-									if(s != string.Empty)
+									if(classname != string.Empty)
 									{
-										Classname = s;
+										Classname = classname;
 										CodeSite.Send("ClassName", Classname);
 										// A value that is not a string gives a null path, and true
 										// is still returned.
-										AssemblyPath = GUIDKey.GetValue(s) as string;
+										AssemblyPath = GUIDKey.GetValue(classname) as string;
 										CodeSite.Send("Assembly Path", AssemblyPath);
 										GUIDKey.Close();
 										AdapterKey.Close();
