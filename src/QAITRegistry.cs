@@ -145,10 +145,10 @@ namespace QAITBase
 
 				// Both CodeSite destinations are switched inside one BeginUpdate/EndUpdate pair,
 				// so the logging setup changes as a single update that follows the stored flag.
-				Raize.CodeSiteLogging.CodeSite.Destination.BeginUpdate();
-				Raize.CodeSiteLogging.CodeSite.Destination.LogFile.Active = value;
-				Raize.CodeSiteLogging.CodeSite.Destination.Viewer.Active = value;
-				Raize.CodeSiteLogging.CodeSite.Destination.EndUpdate();
+				CodeSite.Destination.BeginUpdate();
+				CodeSite.Destination.LogFile.Active = value;
+				CodeSite.Destination.Viewer.Active = value;
+				CodeSite.Destination.EndUpdate();
 
 			}
 		}
@@ -202,7 +202,7 @@ namespace QAITBase
 			int ticks = Environment.TickCount;
 			newdomain = AppDomain.CreateDomain(classname, null, setup); 
 			CodeSite.Send(String.Format("Create Domain: {0}", Environment.TickCount - ticks));
-			Object retval = null;
+			AdapterProxy retval = null;
 		
 			try
 			{
@@ -226,7 +226,7 @@ namespace QAITBase
 				{
 					// The caller's resolver is attached to the new domain only, and it must exist
 					// when the domain resolves an assembly, so it has to be set before this call.
-					newdomain.AssemblyResolve += new ResolveEventHandler(Resolver);
+					newdomain.AssemblyResolve += Resolver;
 					CodeSite.Send("Resolver Set");
 				}
 				// AdapterLoader is created inside the new domain, so the adapter assembly is
@@ -239,7 +239,7 @@ namespace QAITBase
 				}
 				else
 				{
-					retval = Proxy as AdapterProxy;
+					retval = Proxy;
 				}
 			}
 			catch(Exception e)
@@ -251,7 +251,7 @@ namespace QAITBase
 				CodeSite.ExitMethod("GetAdapterProxy");
 			}
 		
-			return (retval as AdapterProxy);
+			return retval;
 		}
 		
 		/// <summary>
@@ -264,11 +264,9 @@ namespace QAITBase
 		/// <returns>A reference to newly created IQAITAdapter</returns>
 		public static IQAITAdapter GetAdapterInterface(string classname, string Assemblypath, out AppDomain newdomain)
 		{
-			Object retval = GetAdapterProxy(classname, Assemblypath, out newdomain);
-
-			// If the proxy does not implement IQAITAdapter, this returns null and the domain in
-			// newdomain is still created.
-			return retval as IQAITAdapter;
+			// If the class is no adapter, this returns null and the domain in newdomain is still
+			// created.
+			return GetAdapterProxy(classname, Assemblypath, out newdomain);
 		}
 
 		/// <summary>
@@ -288,7 +286,7 @@ namespace QAITBase
 		/// <returns>A hash of the content of the registry, used to see what the last state of the Registry was.</returns>
 		private static byte[] CalculateHash(RegistryKey AdapterKey)
 		{
-			System.Text.StringBuilder strBuf = new System.Text.StringBuilder(4096);
+			StringBuilder strBuf = new StringBuilder(4096);
 
 			// Subkeys and values are joined in the order the registry enumerates them, with no
 			// separators. For example, "ab"+"c" and "a"+"bc" produce the same text, so different
@@ -316,7 +314,7 @@ namespace QAITBase
 
 			// UTF-16 bytes are hashed with SHA-1, giving 20 bytes, which are stored as a binary
 			// "hash" value and later compared as 40 hex characters.
-			byte[] b = System.Text.Encoding.Unicode.GetBytes(strBuf.ToString());
+			byte[] b = Encoding.Unicode.GetBytes(strBuf.ToString());
 
 			SHA1CryptoServiceProvider SHA = new SHA1CryptoServiceProvider();
 			return SHA.ComputeHash(b);
@@ -708,11 +706,9 @@ namespace QAITBase
 		/// <summary>
 		/// Loads the adapter and adds its description to the AdapterDescribe of the helper.
 		/// </summary>
-		/// <param name="obj">A DescribeThreadHelper with the adapter information.</param>
-		private static void DescribeAdapter(object obj)
+		/// <param name="helper">A DescribeThreadHelper with the adapter information.</param>
+		private static void DescribeAdapter(DescribeThreadHelper helper)
 		{
-			DescribeThreadHelper helper = obj as DescribeThreadHelper;
-
 			try
 			{
 				// LoadFile loads the adapter into the current domain, not a separate one, so
@@ -829,7 +825,7 @@ namespace QAITBase
 				if (SYVETO != null)
 				{
 					CodeSite.Send("Command Key added, setting the path");
-					CodeSite.Send(Raize.CodeSiteLogging.CodeSiteMsgType.Info, "QCRun Location", location);
+					CodeSite.Send(CodeSiteMsgType.Info, "QCRun Location", location);
 					// The path and the URL are quoted, so each reaches the launcher as one argument
 					// even with spaces or quote characters in it.
 					SYVETO.SetValue(string.Empty, "\"" + location + "\" \"%1\"");
@@ -1116,8 +1112,7 @@ namespace QAITBase
 					// or empty, so the lookup below returns Abort.
 					if (coll.Count == 1)
 					{
-						Guid g = coll[0].Features[0].AdapterGuid;
-						GUID = g.ToString();
+						GUID = coll[0].Features[0].AdapterGuid.ToString();
 						service = coll[0].ProgramName;
 						feature = coll[0].Features[0].FeatureName;
 					}
